@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
-using VLMagneticEngine;
 using Xunit;
 
 // MagneticEngine is one instance for the whole process, so tests must not run side by side.
@@ -31,7 +31,7 @@ namespace VLMagneticEngine.Tests
 
         protected static string Poles(float nx, float ny, float sx, float sy, string rest)
         {
-            return string.Format("{{\"Nx\":{0},\"Ny\":{1},\"Nz\":0,\"Sx\":{2},\"Sy\":{3},\"Sz\":0,{4}}}", nx, ny, sx, sy, rest);
+            return string.Format(CultureInfo.InvariantCulture, "{{\"Nx\":{0},\"Ny\":{1},\"Nz\":0,\"Sx\":{2},\"Sy\":{3},\"Sz\":0,{4}}}", nx, ny, sx, sy, rest);
         }
 
         protected static void AssertVector(Vector3 expected, Vector3 actual, float tolerance)
