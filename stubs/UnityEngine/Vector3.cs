@@ -107,7 +107,7 @@ namespace UnityEngine
                 return Lerp(a, b, t).normalized * length;
             float sin = (float)Math.Sin(angle);
             Vector3 dir = a.normalized * ((float)Math.Sin((1 - t) * angle) / sin) + b.normalized * ((float)Math.Sin(t * angle) / sin);
-            return dir.normalized * length;
+            return dir * length;
         }
 
         public override string ToString()
