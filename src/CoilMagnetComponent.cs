@@ -141,7 +141,7 @@ namespace VLMagneticEngine
             public double SL;
             public double CS;
             public int Filler;
-            public int Multiplier;
+            public int Multiplier = 1;
 
         }
     }

@@ -111,11 +111,13 @@ namespace VLMagneticEngine
                 waitHandles[i] = result.AsyncWaitHandle;
             }
             //最多等待500ms
-            if (WaitHandle.WaitAll(waitHandles, 500))
+            System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+            // WaitAll takes at most 64 handles, so each is waited for with the time that is left.
+            if (Array.TrueForAll(waitHandles, handle => handle.WaitOne(Math.Max(0, 500 - (int)watch.ElapsedMilliseconds))))
             {
                 for (int i = 0; i < results.Count; i++)
                 {
-                    // EndInvoke is called only after WaitAll succeeds; on timeout the calls are
+                    // EndInvoke is called only after every wait succeeds; on timeout the calls are
                     // never ended.
                     fieldLineArray.Add(funcs[i].EndInvoke(results[i]));
                 }

@@ -86,12 +86,12 @@ namespace VLMagneticEngine
             if (dipoles.Count != count)
             {
                 dipoles.Clear();
-                Vector3 NmS = _mps * (posN - posNE).normalized;
+                Vector3 NmS = _mps * ((posN + posS) * 0.5f - posT).normalized;
                 for (int i = 0; i < NE_count; i++)
                 {
                     MagneticDipole dipole = new MagneticDipole();
                     dipole.Id = index++;
-                    dipole.Position = Vector3.Lerp(posN, posNE, (float)i / (NE_count - 1));
+                    dipole.Position = Vector3.Lerp(posN, posNE, (float)i / Math.Max(NE_count - 1, 1));
                     dipole.Moment = NmS;
                     dipoles.Add(dipole);
                 }
@@ -127,13 +127,13 @@ namespace VLMagneticEngine
                     dipole.Moment = _mps * Vector3.Cross(dipole.Position - mid, bufaxis).normalized;
                     dipoles.Add(dipole);
                 }
-                Vector3 SmN = _mps * (posSE - posS).normalized;
+                Vector3 SmN = _mps * (posT - (posN + posS) * 0.5f).normalized;
 
                 for (int i = 0; i < SE_count; i++)
                 {
                     MagneticDipole dipole = new MagneticDipole();
                     dipole.Id = index++;
-                    dipole.Position = Vector3.Lerp(posSE, posS, (float)i / (SE_count - 1));
+                    dipole.Position = Vector3.Lerp(posSE, posS, (float)i / Math.Max(SE_count - 1, 1));
                     dipole.Moment = SmN;
                     dipoles.Add(dipole);
                 }
@@ -141,11 +141,11 @@ namespace VLMagneticEngine
             }
             else
             {
-                Vector3 NmS = _mps * (posN - posNE).normalized;
+                Vector3 NmS = _mps * ((posN + posS) * 0.5f - posT).normalized;
                 for (int i = 0; i < NE_count; i++)
                 {
                     MagneticDipole dipole = dipoles[index++];
-                    dipole.Position = Vector3.Lerp(posN, posNE, (float)i / (NE_count - 1));
+                    dipole.Position = Vector3.Lerp(posN, posNE, (float)i / Math.Max(NE_count - 1, 1));
                     dipole.Moment = NmS;
                 }
 
@@ -174,11 +174,11 @@ namespace VLMagneticEngine
                     dipole.Moment = _mps * Vector3.Cross(dipole.Position - mid, bufaxis).normalized;
                 }
 
-                Vector3 SmN = _mps * (posSE - posS).normalized;
+                Vector3 SmN = _mps * (posT - (posN + posS) * 0.5f).normalized;
                 for (int i = 0; i < SE_count; i++)
                 {
                     MagneticDipole dipole = dipoles[index++];
-                    dipole.Position = Vector3.Lerp(posSE, posS, (float)i / (SE_count - 1));
+                    dipole.Position = Vector3.Lerp(posSE, posS, (float)i / Math.Max(SE_count - 1, 1));
                     dipole.Moment = SmN;
                 }
             }

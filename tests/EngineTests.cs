@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -82,6 +83,7 @@ namespace VLMagneticEngine.Tests
             Assert.All(lines, line => Assert.True(Vector3.Distance(line[0], new Vector3(0.25f, 0, 0)) < 0.03f));
             Vector3 last = lines[0][lines[0].Length - 1];
             Assert.True(Vector3.Distance(last, new Vector3(-0.25f, 0, 0)) < 0.03f, "last point " + last);
+            Assert.Equal(65, engine.GetMagneticFieldLine(new List<Vector3>(Enumerable.Repeat(starts[0], 65))).Count);
         }
 
         [Fact]

@@ -32,6 +32,11 @@ namespace VLMagneticEngine.Tests
             AssertVector(new Vector3(-0.0707107f, 0.0707107f, 0), u.GetMagneticField(new Vector3(0.3707107f, 0.0707107f, 0)), 1e-5f);
             Vector3 between = u.GetMagneticField(Vector3.zero);
             Assert.True(between.y < -0.01f && Mathf.Abs(between.x) < 1e-6f, "between the poles " + between);
+
+            // With the apex one radius from the poles' midpoint the legs have no length.
+            UMagnetComponent arc = Create<UMagnetComponent>(U.Replace("\"Tx\":0.4", "\"Tx\":0.1"));
+            AssertVector(new Vector3(-0.1f, 0, 0), arc.GetMagneticField(new Vector3(0, 0.1f, 0)), 1e-6f);
+            AssertVector(new Vector3(0.1f, 0, 0), arc.GetMagneticField(new Vector3(0, -0.1f, 0)), 1e-6f);
         }
 
         [Theory]
