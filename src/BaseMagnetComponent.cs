@@ -125,10 +125,10 @@ namespace VLMagneticEngine
 
             float value = this.mps * 3;
             // Needs at least one dipole; an empty list throws here.
-            Vector3 zero = (dipoles[0].Position + dipoles[count - 1].Position) * 0.5f;
-            Vector3 p_zero = pos - zero;
+            Vector3 center = (dipoles[0].Position + dipoles[count - 1].Position) * 0.5f;
+            Vector3 p_center = pos - center;
             Vector3 l = dipoles[0].Position - dipoles[count - 1].Position;
-            float p_l = Mathf.Abs(Vector3.Dot(p_zero, l.normalized)) *2 / l.magnitude;
+            float p_l = Mathf.Abs(Vector3.Dot(p_center, l.normalized)) *2 / l.magnitude;
             p_l = Mathf.Clamp01(p_l);
             return l.normalized * Mathf.Lerp(value, this.mps* 1.2f, p_l);
         }
@@ -141,27 +141,27 @@ namespace VLMagneticEngine
             if (dipole == null)
                 return false;
 
-            Vector3 p_to_dipole = pos - dipole.Position;
-            Vector3 p_to_dipole_dir = dipole.Moment.normalized;
+            Vector3 dipole_to_pos = pos - dipole.Position;
+            Vector3 moment_dir = dipole.Moment.normalized;
 
             // At an end dipole, a point more than 0.01 beyond it along the moment counts as
             // outside.
             if (dipole.Id == 0 || dipole.Id == dipoles.Count - 1)
             {
-                float dot = Mathf.Abs(Vector3.Dot(p_to_dipole, p_to_dipole_dir));
+                float dot = Mathf.Abs(Vector3.Dot(dipole_to_pos, moment_dir));
                 if (dot > 0.01f)
                 {
                     return false;
                 }
             }
-            float angle = Vector3.Angle(p_to_dipole, p_to_dipole_dir);
+            float angle = Vector3.Angle(dipole_to_pos, moment_dir);
 
-            float length = p_to_dipole.magnitude;
+            float length = dipole_to_pos.magnitude;
 
-            //vDistance of pos to p_to_dipole_dir
-            float distanceDipoleToForce = length * Mathf.Sin(angle * Mathf.PI / 180f);
+            // Distance of pos from the axis along moment_dir
+            float distanceToAxis = length * Mathf.Sin(angle * Mathf.PI / 180f);
 
-            if (distanceDipoleToForce < 0.008f)
+            if (distanceToAxis < 0.008f)
             {
                 return true;
             }
