@@ -56,9 +56,9 @@ namespace VLMagneticEngine.Common
             for (int m = 1; m > -2; m -= 2)
             {
                 Vector3 cpos = start_pos;
-                bool flag = true;
-                int num = 0;
-                while (flag && num < segmentCount)
+                bool tracing = true;
+                int drawnSegments = 0;
+                while (tracing && drawnSegments < segmentCount)
                 {
                     // 获取当前位置的磁感应向量
                     Vector3 vectorB = funcGetFieldVector(cpos);
@@ -75,7 +75,7 @@ namespace VLMagneticEngine.Common
                     if (float.IsNaN(vec_mid.x) || float.IsNaN(vec_mid.y) || float.IsNaN(vec_mid.z))
                         break;
 
-                    vectorB = funcGetFieldVector(new Vector3(cpos.x + dx, cpos.y + dy, cpos.z + dz));
+                    vectorB = funcGetFieldVector(vec_mid);
                     length = vectorB.magnitude;
 
                     dx = m * vectorB.x / length * fStep;
@@ -96,13 +96,13 @@ namespace VLMagneticEngine.Common
                         field.Insert(0, newPos);
                     }
 
-                    num++;
+                    drawnSegments++;
 
                     Vector3 n_pole = funcGetNearestPole(newPos);
                     //与磁极的距离小于步长时, 磁感线已经到达磁极，终止当前方向的绘制
                     if (Vector3.Distance(newPos, n_pole) < fStep * 1.5f)
                     {
-                        flag = false;
+                        tracing = false;
                     }
                     cpos = newPos;
                 }
