@@ -162,18 +162,18 @@ namespace VLMagneticEngine
                 for (; end < (start + 50) && end < hair.Count; end++)
                 {
                     Vector3 h = hair[end];
-                    int index1;
-                    int index2;
-                    FindNearest(lines, h, out index1, out index2);
-                    if (index1 >= 0 && index2 >= 0)
+                    int line_index;
+                    int point_index;
+                    FindNearest(lines, h, out line_index, out point_index);
+                    if (line_index >= 0 && point_index >= 0)
                     {
-                        Vector3[] line = lines[index1];
-                        original.Add(line[index2]);
+                        Vector3[] line = lines[line_index];
+                        original.Add(line[point_index]);
                         // The central difference between neighbours gives the tangent; at a line
                         // end a one-sided difference is used.
-                        int index1_ = index2 - 1 >= 0 ? index2 - 1 : index2;
-                        int index2_ = index2 + 1 < line.Length ? index2 + 1 : index2;
-                        result.Add((line[index2_] - line[index1_]).normalized);
+                        int prev_index = point_index - 1 >= 0 ? point_index - 1 : point_index;
+                        int next_index = point_index + 1 < line.Length ? point_index + 1 : point_index;
+                        result.Add((line[next_index] - line[prev_index]).normalized);
                     }
                 }
 
@@ -277,12 +277,12 @@ namespace VLMagneticEngine
                     //忽略指定id的Pole
                     if (mc.Id == ignoredId) continue;
 
-                    Vector3 ncpv3 = mc.GetClosestPoint(pos);
-                    float dis = Vector3.Distance(ncpv3, pos);
+                    Vector3 closestPoint = mc.GetClosestPoint(pos);
+                    float dis = Vector3.Distance(closestPoint, pos);
                     if (dis < minDis)
                     {
                         minDis = dis;
-                        nearestPoleVector3 = ncpv3;
+                        nearestPoleVector3 = closestPoint;
                     }
                 }
                 return nearestPoleVector3;
