@@ -105,10 +105,10 @@ namespace VLMagneticEngine
 
             if (sample_points.Length == 0) return 0;
             // The flux comes from the magnet magId, not from this coil's own field.
-            BaseMagnetComponent magnetId = MagneticEngine.Instance.GetComponent(magId);
-            if (magnetId!=null)
+            BaseMagnetComponent magnet = MagneticEngine.Instance.GetComponent(magId);
+            if (magnet!=null)
             {
-                Vector3 b = GetSumB(sample_points, magnetId) / sample_points.Length;
+                Vector3 b = GetSumB(sample_points, magnet) / sample_points.Length;
 
                 double cos = System.Math.Cos(Mathf.Deg2Rad * (Vector3.Angle(b, normal_direction)));
 
