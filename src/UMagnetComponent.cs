@@ -60,11 +60,11 @@ namespace VLMagneticEngine
         {
             Vector3 mid = (posS + posN) * 0.5f;
             // When T coincides with the poles' midpoint this divides by zero.
-            Vector3 X = Vector3.Lerp(posT, mid, radius/Vector3.Distance(mid, posT));
-            Vector3 _NZ_ = posN - mid;
-            Vector3 _SZ_ = posS - mid;
-            posNE = X + _NZ_;
-            posSE = X + _SZ_;
+            Vector3 legEndMid = Vector3.Lerp(posT, mid, radius/Vector3.Distance(mid, posT));
+            Vector3 NOZ = posN - mid;
+            Vector3 SOZ = posS - mid;
+            posNE = legEndMid + NOZ;
+            posSE = legEndMid + SOZ;
         }
         internal override bool SetDipoles()
         {
@@ -102,14 +102,14 @@ namespace VLMagneticEngine
 
                 // Normal of the arc plane; crossing it with a radius gives the tangent used as the
                 // moment direction.
-                Vector3 bufaxis = Vector3.Cross(NEOZ,TOZ);
+                Vector3 arcAxis = Vector3.Cross(NEOZ,TOZ);
 
                 for (int i = 1; i <= TCount; i++)
                 {
                     MagneticDipole dipole = new MagneticDipole();
                     dipole.Id = index++;
                     dipole.Position = Vector3.Slerp(NEOZ, TOZ, (float)i / (TCount+1)) + mid;
-                    dipole.Moment = _mps * Vector3.Cross(dipole.Position-mid, bufaxis).normalized;
+                    dipole.Moment = _mps * Vector3.Cross(dipole.Position-mid, arcAxis).normalized;
                     dipoles.Add(dipole);
                 }
 
@@ -124,7 +124,7 @@ namespace VLMagneticEngine
                     MagneticDipole dipole = new MagneticDipole();
                     dipole.Id = index++;
                     dipole.Position = Vector3.Slerp(TOZ, SEOZ, (float)i / (TCount + 1)) + mid;
-                    dipole.Moment = _mps * Vector3.Cross(dipole.Position - mid, bufaxis).normalized;
+                    dipole.Moment = _mps * Vector3.Cross(dipole.Position - mid, arcAxis).normalized;
                     dipoles.Add(dipole);
                 }
                 Vector3 SmN = _mps * (posT - (posN + posS) * 0.5f).normalized;
@@ -154,13 +154,13 @@ namespace VLMagneticEngine
                 Vector3 SEOZ = posSE - mid;
                 Vector3 TOZ = posT - mid;
 
-                Vector3 bufaxis = Vector3.Cross(NEOZ, TOZ);
+                Vector3 arcAxis = Vector3.Cross(NEOZ, TOZ);
 
                 for (int i = 1; i <= TCount; i++)
                 {
                     MagneticDipole dipole = dipoles[index++];
                     dipole.Position = Vector3.Slerp(NEOZ, TOZ, (float)i / (TCount + 1)) + mid;
-                    dipole.Moment = _mps * Vector3.Cross(dipole.Position - mid, bufaxis).normalized;
+                    dipole.Moment = _mps * Vector3.Cross(dipole.Position - mid, arcAxis).normalized;
                 }
 
                 MagneticDipole dpm_T = dipoles[index++];
@@ -171,7 +171,7 @@ namespace VLMagneticEngine
                 {
                     MagneticDipole dipole = dipoles[index++];
                     dipole.Position = Vector3.Slerp(TOZ, SEOZ, (float)i / (TCount + 1)) + mid;
-                    dipole.Moment = _mps * Vector3.Cross(dipole.Position - mid, bufaxis).normalized;
+                    dipole.Moment = _mps * Vector3.Cross(dipole.Position - mid, arcAxis).normalized;
                 }
 
                 Vector3 SmN = _mps * (posT - (posN + posS) * 0.5f).normalized;
